@@ -156,6 +156,7 @@ namespace GALRENO.Modules.SAP
                 else
                 {
                     LogService.ProcessScopedLog.Warn("One or more fields exceeded their field limits:\n" + message);
+                    mySession.RollbackTransaction();
                     return string.Empty;
                 }
 			}
