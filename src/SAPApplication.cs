@@ -293,6 +293,9 @@ namespace GALRENO.Modules.SAP
 		{
 			get
 			{
+				// A missing or empty cost is null, as the other optional fields default.
+				if (this.xmlESTCOST == null || this.xmlESTCOST.Trim().Length == 0)
+					return new NullableDecimal();
 				// Currency symbols and thousands separators are stripped before conversion, so
 				// "£12,500" becomes 12500.
 				NullableDecimal estCost = (NullableDecimal) Convert.ToDecimal(this.xmlESTCOST.Replace("£","").Replace(",",""));

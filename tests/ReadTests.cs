@@ -51,6 +51,8 @@ public class ReadTests
 		Assert.Equal("None", app.GLAZING_GAP);
 		Assert.Equal("Air", app.GLAZING_GAP_GAS);
 		Assert.Equal(" ", app.ADD_INFO);
+		Assert.Equal(string.Empty, app.EST_COST.ToString());
+		Assert.Equal(string.Empty, Read("<EST_COST></EST_COST>").EST_COST.ToString());
 	}
 
 	[Fact]
