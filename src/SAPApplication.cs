@@ -254,8 +254,7 @@ namespace GALRENO.Modules.SAP
 			get
 			{
 				// A missing element defaults to "F".
-				TrueFalseCharField lantac = new TrueFalseCharField(SetWithDefault(this.xmlLANTAC,"F").ToString());
-				return lantac;
+				return new TrueFalseCharField(SetWithDefault(this.xmlLANTAC,"F").ToString());
 			}
 			set
 			{
@@ -267,8 +266,7 @@ namespace GALRENO.Modules.SAP
 		{
 			get
 			{
-				TrueFalseCharField fireact = new TrueFalseCharField(SetWithDefault(this.xmlFIREACT,"F").ToString());
-				return fireact;
+				return new TrueFalseCharField(SetWithDefault(this.xmlFIREACT,"F").ToString());
 			}
 			set
 			{
@@ -280,8 +278,7 @@ namespace GALRENO.Modules.SAP
 		{
 			get
 			{
-				TrueFalseCharField consent = new TrueFalseCharField(SetWithDefault(this.xmlCONSENT,"F").ToString());
-				return consent;
+				return new TrueFalseCharField(SetWithDefault(this.xmlCONSENT,"F").ToString());
 			}
 			set
 			{
@@ -298,8 +295,7 @@ namespace GALRENO.Modules.SAP
 					return new NullableDecimal();
 				// Currency symbols and thousands separators are stripped before conversion, so
 				// "£12,500" becomes 12500.
-				NullableDecimal estCost = (NullableDecimal) Convert.ToDecimal(this.xmlESTCOST.Replace("£","").Replace(",",""));
-				return estCost;
+				return (NullableDecimal) Convert.ToDecimal(this.xmlESTCOST.Replace("£","").Replace(",",""));
 			}
 			set
 			{
@@ -312,8 +308,7 @@ namespace GALRENO.Modules.SAP
 		{
 			get
 			{
-				string addInfo = SetWithDefault("ADD_INFO", this.m_addinfo," ",2000).ToString();
-				return addInfo; 
+				return SetWithDefault("ADD_INFO", this.m_addinfo," ",2000).ToString();
 			}
 			set
 			{
@@ -326,8 +321,7 @@ namespace GALRENO.Modules.SAP
 		{
 			get
 			{
-				TrueFalseCharField newBuilding = new TrueFalseCharField(SetWithDefault(this.xmlNEW_BUILDING,"F").ToString());
-				return newBuilding; 
+				return new TrueFalseCharField(SetWithDefault(this.xmlNEW_BUILDING,"F").ToString());
 			}
 			set
 			{
@@ -339,8 +333,7 @@ namespace GALRENO.Modules.SAP
 		{
 			get
 			{
-				string previousUse = SetWithDefault("PREVIOUS_USE", this.m_previousUse," ",60).ToString();
-				return previousUse;
+				return SetWithDefault("PREVIOUS_USE", this.m_previousUse," ",60).ToString();
 			}
 			set
 			{
@@ -351,8 +344,7 @@ namespace GALRENO.Modules.SAP
 		{
 			get
 			{
-				string servicesWater = SetWithDefault("SERVICES_WATER", this.m_servicesWater," ",60).ToString();
-				return servicesWater;
+				return SetWithDefault("SERVICES_WATER", this.m_servicesWater," ",60).ToString();
 			}
 			set
 			{
@@ -363,8 +355,7 @@ namespace GALRENO.Modules.SAP
 		{
 			get
 			{
-				string servicesFoul = SetWithDefault("SERVICES_FOUL", this.m_servicesFoul," ",60).ToString();
-				return servicesFoul;
+				return SetWithDefault("SERVICES_FOUL", this.m_servicesFoul," ",60).ToString();
 			}
 			set
 			{
@@ -375,8 +366,7 @@ namespace GALRENO.Modules.SAP
 		{
 			get
 			{
-				string servicesSurface = SetWithDefault("SERVICES_SURFACE_WATER", this.m_servicesSurface," ",60).ToString();
-				return servicesSurface;
+				return SetWithDefault("SERVICES_SURFACE_WATER", this.m_servicesSurface," ",60).ToString();
 			}
 			set
 			{
@@ -389,8 +379,7 @@ namespace GALRENO.Modules.SAP
 		{
 			get
 			{
-				TrueFalseCharField planningPermission = new TrueFalseCharField(SetWithDefault(this.xmlPLANNING_PERMISSION,"F").ToString());
-				return planningPermission;
+				return new TrueFalseCharField(SetWithDefault(this.xmlPLANNING_PERMISSION,"F").ToString());
 			}
 			set
 			{
@@ -401,8 +390,7 @@ namespace GALRENO.Modules.SAP
 		{
 			get
 			{
-				string planningNumber = SetWithDefault("PLANNING_NUMBER", this.m_planningNumber," ",20).ToString();
-				return planningNumber;
+				return SetWithDefault("PLANNING_NUMBER", this.m_planningNumber," ",20).ToString();
 			}
 			set
 			{
@@ -415,8 +403,7 @@ namespace GALRENO.Modules.SAP
 			{
 				// The glazing fields default to "Single", "None" and "Air" when absent, instead of
 				// the single space used by the other text fields.
-				string glazingType = SetWithDefault("GLAZING_TYPE", this.m_glazingType,"Single",60).ToString();
-				return glazingType;
+				return SetWithDefault("GLAZING_TYPE", this.m_glazingType,"Single",60).ToString();
 			}
 			set
 			{
@@ -427,8 +414,7 @@ namespace GALRENO.Modules.SAP
 		{
 			get
 			{
-				string glazingGap = SetWithDefault("GLAZING_GAP", this.m_glazingGap,"None",60).ToString();
-				return glazingGap;
+				return SetWithDefault("GLAZING_GAP", this.m_glazingGap,"None",60).ToString();
 			}
 			set
 			{
@@ -439,8 +425,7 @@ namespace GALRENO.Modules.SAP
 		{
 			get
 			{
-				string glazingGapGas = SetWithDefault("GLAZING_GAP_GAS", this.m_glazingGapGas,"Air",60).ToString();
-				return glazingGapGas;
+				return SetWithDefault("GLAZING_GAP_GAS", this.m_glazingGapGas,"Air",60).ToString();
 			}
 			set
 			{

@@ -196,8 +196,7 @@ namespace GALRENO.Modules.SAP
 				SqlFormatter.WrapStringWithApostrophes(keyValue));
 
 			ArrayList sapApplList = mySession.RetrieveObjectList(selectStatement, typeof(SAPApplication), 200);
-			SAPApplication[] sapApps = (SAPApplication[]) sapApplList.ToArray(typeof (SAPApplication));
-			return sapApps;
+			return (SAPApplication[]) sapApplList.ToArray(typeof (SAPApplication));
 		}
 
 		private void populateSAPApplicationValuesForInsert(SAPApplication newSAPAppl)
