@@ -291,7 +291,7 @@ namespace GALRENO.Modules.SAP
 			get
 			{
 				// A missing or empty cost is null, as the other optional fields default.
-				if (this.xmlESTCOST == null || this.xmlESTCOST.Trim().Length == 0)
+				if (string.IsNullOrWhiteSpace(this.xmlESTCOST))
 					return new NullableDecimal();
 				// Currency symbols and thousands separators are stripped before conversion, so
 				// "£12,500" becomes 12500.
